@@ -27,9 +27,9 @@ public class EnemyMoving : Enemy
     {
         if (!_isMoving)
         {
-            // The check is || rather than &&, so an empty path with positive speed still starts
-            // Moving, which then throws on GetChild.
-            if (pathRoot.childCount > 0 || speed > 0)
+            // Moving needs a waypoint to read and a positive speed to divide by, so an empty path
+            // or zero speed never starts it.
+            if (pathRoot.childCount > 0 && speed > 0)
             {
                 StartCoroutine(Moving());
             }
@@ -123,7 +123,7 @@ public class EnemyMoving : Enemy
 
         enemy.SetActive(true);
 
-        if (pathRoot.childCount > 0 || speed > 0)
+        if (pathRoot.childCount > 0 && speed > 0)
         {
             StartCoroutine(Moving());
         }

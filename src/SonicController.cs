@@ -1785,6 +1785,9 @@ public class SonicController : MonoBehaviour, IPunObservable
     
     private void SetBallAlpha(float pAlpha)
     {
+        Color vColor = _ballMaterial.color;
+        vColor.a = pAlpha;
+        _ballMaterial.color = vColor;
     }
     
     [PunRPC]
