@@ -158,6 +158,9 @@ public static class Scenes
         vController.nonTerrainLayer = 0;
         vController.speedMin = 500f;
         vController.speedMax = 1500f;
+        // A jump must clear the 0.7 ground ray in one step, and the fall term needs a positive gravity.
+        vController.jumpMax = 2000f;
+        vController.gravity = 300f;
         vController.jumpCurve = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 1f));
         vController.torqueCurve = new AnimationCurve(new Keyframe(-1f, -1f), new Keyframe(1f, 1f));
     }

@@ -65,7 +65,4 @@ public abstract class GameTest
     }
 
     protected static SonicController Player => SonicController.LocalPlayerInstance.GetComponent<SonicController>();
-
-    protected static T Private<T>(object pTarget, string pField) =>
-        (T)pTarget.GetType().GetField(pField, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(pTarget);
 }

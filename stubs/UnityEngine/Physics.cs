@@ -195,8 +195,9 @@ namespace UnityEngine
                 }
                 if (vFar < vExit) vExit = vFar;
             }
-            if (vEnter > vExit || vEnter < 0f) return false;
-            pDistance = vEnter;
+            // An origin within float error of a face counts as on it, so a body resting on a box sees it.
+            if (vEnter > vExit || vEnter < -0.0001f) return false;
+            pDistance = Mathf.Max(vEnter, 0f);
             return true;
         }
 
