@@ -98,7 +98,6 @@ namespace FMODUnity
     {
         [EventRef] public string Event;
 
-        private readonly Dictionary<string, float> _parameters = new Dictionary<string, float>();
         private bool _isPlaying;
 
         public void Play()
@@ -111,9 +110,7 @@ namespace FMODUnity
 
         public bool IsPlaying() => _isPlaying;
 
-        public void SetParameter(string pName, float pValue) => _parameters[pName] = pValue;
-
-        /// <summary>Not FMOD's: the value last set for a parameter.</summary>
-        public float GetParameter(string pName) => _parameters.TryGetValue(pName, out float vValue) ? vValue : 0f;
+        /// <summary>No sound is made, so a parameter changes nothing.</summary>
+        public void SetParameter(string pName, float pValue) { }
     }
 }

@@ -18,8 +18,6 @@ namespace UnityEngine.Events
 
         public void AddListener(UnityAction pCall) => _listeners.Add(pCall);
 
-        public void RemoveListener(UnityAction pCall) => _listeners.Remove(pCall);
-
         public void Invoke()
         {
             foreach (UnityAction vCall in _listeners.ToArray()) vCall();

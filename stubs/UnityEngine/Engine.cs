@@ -19,7 +19,6 @@ namespace UnityEngine
         private static readonly List<MonoBehaviour> _behaviours = new List<MonoBehaviour>();
         private static readonly List<Coroutine> _coroutines = new List<Coroutine>();
         private static readonly List<Object> _toDestroy = new List<Object>();
-        private static int _fixedSteps;
 
         /// <summary>Runs one frame of FrameDuration: Start, FixedUpdate and physics, input, Update, coroutines, LateUpdate, then destroys and scene loads.</summary>
         public static void Step()
@@ -33,10 +32,9 @@ namespace UnityEngine
             {
                 Time._fixedTime += Time.fixedDeltaTime;
                 Time._inFixedStep = true;
-                _fixedSteps++;
                 CallAll("FixedUpdate");
-                ResumeCoroutines(true);
                 Physics.Simulate(Time.fixedDeltaTime);
+                ResumeCoroutines(true);
                 Time._inFixedStep = false;
             }
 
@@ -73,14 +71,12 @@ namespace UnityEngine
             _behaviours.Clear();
             _coroutines.Clear();
             _toDestroy.Clear();
-            _fixedSteps = 0;
             Time.Reset();
             SceneManager.Reset();
             Resources.Reset();
             PlayerPrefs.DeleteAll();
             Input.Reset();
             InputSystem.InputSystem.Reset();
-            Debug.logged.Clear();
             Screen.Reset();
             QualitySettings.Reset();
             Application.Reset();
@@ -298,7 +294,6 @@ namespace UnityEngine
             while (true)
             {
                 pCoroutine._stepFrame = Time.frameCount;
-                pCoroutine._stepFixed = _fixedSteps;
                 if (!pCoroutine._routine.MoveNext())
                 {
                     Finish(pCoroutine);
@@ -329,7 +324,8 @@ namespace UnityEngine
                 if (vCoroutine._done) continue;
                 if (pFixed)
                 {
-                    if (vCoroutine._wait is WaitForFixedUpdate && vCoroutine._stepFixed < _fixedSteps) Advance(vCoroutine);
+                    // After the physics of the step, so a wait yielded in this FixedUpdate ends here.
+                    if (vCoroutine._wait is WaitForFixedUpdate) Advance(vCoroutine);
                 }
                 else if (vCoroutine._stepFrame < Time.frameCount)
                 {

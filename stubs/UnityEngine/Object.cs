@@ -16,8 +16,6 @@ namespace UnityEngine
 
         public virtual string name { get => _name; set => _name = value; }
 
-        public int GetInstanceID() => _id;
-
         internal static bool IsNull(Object pObject) => ReferenceEquals(pObject, null) || pObject._destroyed;
 
         public static bool operator ==(Object pA, Object pB)
@@ -231,8 +229,6 @@ namespace UnityEngine
         public Coroutine StartCoroutine(IEnumerator pRoutine) => Engine.StartCoroutine(this, pRoutine);
 
         public void StopCoroutine(Coroutine pCoroutine) => Engine.StopCoroutine(pCoroutine);
-
-        public static void print(object pMessage) => Debug.Log(pMessage);
     }
 
     public class YieldInstruction { }
@@ -244,7 +240,6 @@ namespace UnityEngine
         internal object _wait;
         internal float _resumeAt;
         internal int _stepFrame;
-        internal int _stepFixed;
         internal bool _done;
     }
 

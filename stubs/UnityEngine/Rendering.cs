@@ -53,11 +53,6 @@ namespace UnityEngine
                 }
                 return sharedMaterials;
             }
-            set
-            {
-                sharedMaterials = value;
-                _ownsMaterials = true;
-            }
         }
 
         public Material material

@@ -152,15 +152,11 @@ namespace UnityEngine
 
     public static class Debug
     {
-        /// <summary>Not Unity's: every line logged, for the host to read.</summary>
-        public static readonly List<string> logged = new List<string>();
-
         /// <summary>Not Unity's: whether log lines are also written to the console.</summary>
         public static bool toConsole = true;
 
         public static void Log(object pMessage)
         {
-            logged.Add(pMessage?.ToString());
             if (toConsole) Console.WriteLine(pMessage);
         }
 
