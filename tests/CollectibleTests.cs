@@ -15,7 +15,7 @@ public class CollectibleTests : GameTest
         Renderer vFirst = LevelTests.AddCheckpoint(3f);
         Renderer vSecond = LevelTests.AddCheckpoint(9f);
         Run(3.5f);
-        LevelTests.Hold("Vertical", 1f);
+        Hold("Vertical", 1f);
         RunUntil(() => Player.transform.position.z > 5f);
         Assert.Equal(new[] { Color.yellow, Color.black, Color.yellow }, Emission(vFirst));
         Assert.Equal(new[] { Color.black, Color.black, Color.black }, Emission(vSecond));
@@ -35,9 +35,9 @@ public class CollectibleTests : GameTest
     {
         EnterHub();
         NormalRing vRing = Find<NormalRing>();
-        LevelTests.Hold("Vertical", 1f);
+        Hold("Vertical", 1f);
         RunUntil(() => Player.transform.position.z > 8f);
-        LevelTests.Hold("Vertical", 0f);
+        Hold("Vertical", 0f);
         Assert.False(vRing.ringMesh.activeSelf);
         Assert.False(vRing.GetComponent<Collider>().enabled);
         Assert.Equal(1, Bursts());
@@ -58,13 +58,13 @@ public class CollectibleTests : GameTest
     {
         Random.InitState(1);
         EnterHub();
-        LevelTests.Hold("Vertical", 1f);
+        Hold("Vertical", 1f);
         RunUntil(() => Player.transform.position.z > 8f);
-        LevelTests.Hold("Accelerate", 1f);
-        LevelTests.Hold("Boost", 1f);
+        Hold("Accelerate", 1f);
+        Hold("Boost", 1f);
         RunUntil(() => Find<DamageRing>() != null, 1f);
-        LevelTests.Hold("Accelerate", 0f);
-        LevelTests.Hold("Boost", 0f);
+        Hold("Accelerate", 0f);
+        Hold("Boost", 0f);
         DamageRing vDropped = Find<DamageRing>();
         Assert.Equal("0", Find<UIManager>().ringText.text);
 
@@ -91,7 +91,7 @@ public class CollectibleTests : GameTest
     [Fact]
     public void AnotherClientsRingNeitherExpiresNorGoesHereWhenTaken()
     {
-        LevelTests.EnterOnlineHub();
+        EnterOnlineHub();
         GameObject vPrefab = Resources.Load<GameObject>("Collectibles/RingPhysic");
         vPrefab.GetComponent<PhotonView>().OwnerActorNr = 2;
         GameObject vRing = Object.Instantiate(vPrefab, Player.transform.position, Quaternion.identity);

@@ -1,8 +1,10 @@
 using Photon.Pun;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.InputSystem;
 using UnityEngine.InputSystem.UI;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -62,6 +64,32 @@ public abstract class GameTest
         RunUntil(() => Scene == pRace && SonicManager.instance != null);
         Engine.Step();
         return Player;
+    }
+
+    protected static void Hold(string pAction, float pValue) => Player.GetComponent<PlayerInput>().actions[pAction].SetValue(pValue);
+
+    protected static GameObject Selected => EventSystem.current.currentSelectedGameObject;
+
+    /// <summary>Focus moved to pButton, a submit, then pWait seconds.</summary>
+    protected static void Choose(Button pButton, float pWait = 0f)
+    {
+        pButton.Select();
+        Submit();
+        Run(pWait);
+    }
+
+    /// <summary>The Hub online, in a new room or in another client's.</summary>
+    protected static void EnterOnlineHub(bool pCreate = true)
+    {
+        Load("Launcher");
+        SonicLauncher vLauncher = Find<SonicLauncher>();
+        PhotonNetwork.AddLobbyRoom("Room", 1, 4);
+        vLauncher.PlayOnline();
+        Engine.Step();
+        if (pCreate) vLauncher.CreateRoom();
+        else vLauncher.JoinRoom(new Photon.Realtime.RoomInfo("Room", 4));
+        RunUntil(() => Scene == "Hub" && SonicController.LocalPlayerInstance != null);
+        Engine.Step();
     }
 
     protected static SonicController Player => SonicController.LocalPlayerInstance.GetComponent<SonicController>();

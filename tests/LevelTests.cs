@@ -224,8 +224,6 @@ public class LevelTests : GameTest
         Assert.Equal(vData, vBack.ToArray());
     }
 
-    internal static void Hold(string pAction, float pValue) => Player.GetComponent<PlayerInput>().actions[pAction].SetValue(pValue);
-
     internal static Renderer AddCheckpoint(float pZ)
     {
         GameObject vCheckpoint = Scenes.Make("Checkpoint", SonicManager.instance.checkpointManager.transform);
@@ -235,18 +233,6 @@ public class LevelTests : GameTest
         Renderer vRenderer = Scenes.AddRenderer(vCheckpoint, 3);
         vCheckpoint.AddComponent<Checkpoint>();
         return vRenderer;
-    }
-
-    /// <summary>The Hub through the start menu's online path, as the room's master.</summary>
-    internal static void EnterOnlineHub()
-    {
-        Load("Launcher");
-        SonicLauncher vLauncher = Find<SonicLauncher>();
-        vLauncher.PlayOnline();
-        RunUntil(() => PhotonNetwork.IsConnected);
-        vLauncher.CreateRoom();
-        RunUntil(() => Scene == "Hub" && SonicController.LocalPlayerInstance != null);
-        Engine.Step();
     }
 
     /// <summary>Another client's player, which has not yet told it is ready.</summary>

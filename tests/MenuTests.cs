@@ -8,8 +8,6 @@ using Xunit;
 
 public class MenuTests : GameTest
 {
-    private static GameObject Selected => EventSystem.current.currentSelectedGameObject;
-
     /// <summary>The start menu of a player who has seen the intro: submit at the disclaimer and at the title.</summary>
     private static MenuScript StartMenu()
     {

@@ -7,36 +7,12 @@ using Xunit;
 
 public class PauseMenuTests : GameTest
 {
-    internal static GameObject Selected => EventSystem.current.currentSelectedGameObject;
-
     internal static PauseMenu OpenPause()
     {
         PauseMenu vPause = Find<PauseMenu>();
         vPause.GetComponent<PlayerInput>().Press("Pause");
         Run(0.3f);
         return vPause;
-    }
-
-    /// <summary>Focus moved to pButton, a submit, then pWait seconds.</summary>
-    internal static void Choose(Button pButton, float pWait = 0f)
-    {
-        pButton.Select();
-        Submit();
-        Run(pWait);
-    }
-
-    /// <summary>The Hub online, in a new room or in another client's.</summary>
-    internal static void EnterOnlineHub(bool pCreate)
-    {
-        Load("Launcher");
-        SonicLauncher vLauncher = Find<SonicLauncher>();
-        PhotonNetwork.AddLobbyRoom("Room", 1, 4);
-        vLauncher.PlayOnline();
-        Engine.Step();
-        if (pCreate) vLauncher.CreateRoom();
-        else vLauncher.JoinRoom(new Photon.Realtime.RoomInfo("Room", 4));
-        RunUntil(() => Scene == "Hub" && SonicController.LocalPlayerInstance != null);
-        Engine.Step();
     }
 
     [Fact]

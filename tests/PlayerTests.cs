@@ -12,8 +12,6 @@ public class PlayerTests : GameTest
 
     private static int ShownSpeed => int.Parse(Hud.speedText.text);
 
-    private static void Hold(string pAction, float pValue) => Pad.actions[pAction].SetValue(pValue);
-
     private static void Played(string pEvent) => Assert.Contains("event:/" + pEvent, RuntimeManager.played);
 
     /// <summary>Jumps, and holds jump again once the homing attack is ready.</summary>

@@ -76,7 +76,7 @@ public class SettingsTests : GameTest
         Button vOpen = Scenes.MakeButton("SettingsButton", vPause.pauseMenu.transform, vPause.GoToSettingsMenu);
         PauseMenuTests.OpenPause();
         // The menu opens after the pause menu's 0.25 s and takes input after its own 0.5 s.
-        PauseMenuTests.Choose(vOpen, 0.8f);
+        Choose(vOpen, 0.8f);
         return vMenu;
     }
 

@@ -8,7 +8,7 @@ using Xunit;
 
 public class WidgetTests : GameTest
 {
-    private static void Choose(Button pButton) => PauseMenuTests.Choose(pButton, 0.55f);
+    private static void Choose(Button pButton) => Choose(pButton, 0.55f);
 
     private static List<string> Played => RuntimeManager.played;
 
@@ -85,7 +85,7 @@ public class WidgetTests : GameTest
     [Fact]
     public void TutorialScreensShowTheirTextureAndRestartScreensHideOnline()
     {
-        PauseMenuTests.EnterOnlineHub(true);
+        EnterOnlineHub(true);
         TutorialTV vScreen = Scenes.Add<TutorialTV>("TV");
         vScreen.meshRenderer = Scenes.AddRenderer(vScreen.gameObject, 4);
         vScreen.tutorialTexture = new Texture();
@@ -115,7 +115,7 @@ public class WidgetTests : GameTest
         // A click on nothing drops the selection; the next frame gives it back.
         EventSystem.current.SetSelectedGameObject(null);
         Engine.Step();
-        Assert.Same(vPause.mapMenuInitButton.gameObject, PauseMenuTests.Selected);
+        Assert.Same(vPause.mapMenuInitButton.gameObject, Selected);
     }
 
     [Fact]
