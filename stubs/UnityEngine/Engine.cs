@@ -250,7 +250,7 @@ namespace UnityEngine
             }
         }
 
-        internal static void Call(MonoBehaviour pBehaviour, string pMethod, object pValue = null, bool pPassValue = false)
+        internal static void Call(MonoBehaviour pBehaviour, string pMethod, object pValue = null)
         {
             MethodInfo vMethod = Messages.Find(pBehaviour.GetType(), pMethod);
             if (vMethod == null) return;

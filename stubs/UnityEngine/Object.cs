@@ -173,7 +173,7 @@ namespace UnityEngine
             {
                 if (vComponent is MonoBehaviour vBehaviour && !vBehaviour._destroyed)
                 {
-                    Engine.Call(vBehaviour, pMethodName, pValue, true);
+                    Engine.Call(vBehaviour, pMethodName, pValue);
                 }
             }
         }
