@@ -103,6 +103,12 @@ public class SonicManager : MonoBehaviour
         // The others follow the master's scene through AutomaticallySyncScene.
         if (PhotonNetwork.IsMasterClient)
         {
+            // Each player is ready again only once its own race manager has it, so the countdown waits.
+            foreach (SonicController vPlayer in FindObjectsOfType<SonicController>())
+            {
+                vPlayer.SetReady(false);
+            }
+
             _localPlayer.LoadScene(pRaceName);
         }
     }

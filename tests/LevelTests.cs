@@ -66,6 +66,8 @@ public class LevelTests : GameTest
     {
         EnterOnlineHub();
         SonicController vRemote = AddRemotePlayer();
+        // Its own Hub manager made it ready.
+        vRemote.SetReady(true);
         SonicManager.instance.LoadRace("GreenHill");
         RunUntil(() => Scene == "GreenHill");
         Run(1f);
