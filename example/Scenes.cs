@@ -294,11 +294,11 @@ public static class Scenes
         vNormalRing.ringParticlesPrefab = _ringParticles;
         vRing.SetActive(true);
 
-        BuildPauseMenu();
+        BuildPauseMenu(vManager);
         vManager.gameObject.SetActive(true);
     }
 
-    private static void BuildPauseMenu()
+    private static void BuildPauseMenu(SonicManager pManager)
     {
         GameObject vObject = Make("PauseMenu", null, false);
         vObject.AddComponent<PlayerInput>();
@@ -310,6 +310,8 @@ public static class Scenes
         vPause.pauseMenuInitButton03 = MakeButton("Resume", vPause.pauseMenu.transform, vPause.Resume);
         vPause.mapMenu = Make("MapMenu", vObject.transform, false, typeof(Animator));
         vPause.mapMenuInitButton = MakeButton("GreenHill", vPause.mapMenu.transform, () => vPause.LoadRace("GreenHill"));
+        pManager.mapSelectionButtons = vPause.mapMenu.AddComponent<MenuMapSelectionButtons>();
+        pManager.mapSelectionButtons.hubButtonsRoot = Make("HubButtons", vPause.mapMenu.transform, false);
         vPause.characterMenu = Make("CharacterMenu", vObject.transform, false, typeof(Animator));
         vPause.characterMenuInitButton = MakeButton("Character0", vPause.characterMenu.transform, () => vPause.LoadCharacter(0));
         vPause.tutorialMenu = Make("TutorialMenu", vObject.transform, false, typeof(Animator));

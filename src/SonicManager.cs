@@ -19,6 +19,10 @@ public class SonicManager : MonoBehaviour
     public UIManager uiManager;
     public CheckpointManager checkpointManager;
 
+    [Header("Menus")]
+    // Set by the scene: the map menu is inactive until the pause menu opens it.
+    public MenuMapSelectionButtons mapSelectionButtons;
+
     [Header("Spawn")]
     public Vector3 spawnPosition;
     public Quaternion spawnRotation;
@@ -45,6 +49,7 @@ public class SonicManager : MonoBehaviour
 
         _localPlayer = SonicController.LocalPlayerInstance.GetComponent<SonicController>();
         _localPlayer.SetManager(this);
+        mapSelectionButtons.SetMasterClient(IsMasterClient());
 
         // In a race the player gets control from its countdown instead.
         if (!isRacing)

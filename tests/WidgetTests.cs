@@ -100,17 +100,17 @@ public class WidgetTests : GameTest
     [Fact]
     public void MapMenuHostButtonsFollowTheMasterAndLostFocusComesBack()
     {
+        EnterOnlineHub(false);
+        Assert.False(Find<PauseMenu>().mapMenu.GetComponent<MenuMapSelectionButtons>().hubButtonsRoot.activeSelf);
+        Find<PauseMenu>().Quit();
+        RunUntil(() => Scene == "Launcher");
+
         EnterHub();
         PauseMenu vPause = Find<PauseMenu>();
-        MenuMapSelectionButtons vMap = vPause.mapMenu.AddComponent<MenuMapSelectionButtons>();
-        vMap.hubButtonsRoot = Scenes.Make("HostButtons", vMap.transform, false);
         Scenes.Add<ControllerRefocus>("Refocus");
         PauseMenuTests.OpenPause();
         Choose(vPause.pauseMenuInitButton01);
-        vMap.SetMasterClient(PhotonNetwork.IsMasterClient);
-        Assert.True(vMap.hubButtonsRoot.activeSelf);
-        vMap.SetMasterClient(false);
-        Assert.False(vMap.hubButtonsRoot.activeSelf);
+        Assert.True(vPause.mapMenu.GetComponent<MenuMapSelectionButtons>().hubButtonsRoot.activeSelf);
 
         // A click on nothing drops the selection; the next frame gives it back.
         EventSystem.current.SetSelectedGameObject(null);
