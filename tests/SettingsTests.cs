@@ -44,7 +44,7 @@ public class SettingsTests : GameTest
     }
 
     /// <summary>A SettingsMenu opened from the Hub's pause menu, to which it goes back.</summary>
-    private static SettingsMenu OpenSettings()
+    private static SettingsMenu OpenSettings(float pWait = 0.8f)
     {
         EnterHub();
         PauseMenu vPause = Find<PauseMenu>();
@@ -76,7 +76,7 @@ public class SettingsTests : GameTest
         Button vOpen = Scenes.MakeButton("SettingsButton", vPause.pauseMenu.transform, vPause.GoToSettingsMenu);
         PauseMenuTests.OpenPause();
         // The menu opens after the pause menu's 0.25 s and takes input after its own 0.5 s.
-        Choose(vOpen, 0.8f);
+        Choose(vOpen, pWait);
         return vMenu;
     }
 
@@ -144,7 +144,11 @@ public class SettingsTests : GameTest
     [Fact]
     public void VolumesAreSavedAtOnceAndClampedWhileBackDiscardsTheGameplayChanges()
     {
-        SettingsMenu vMenu = OpenSettings();
+        SettingsMenu vMenu = OpenSettings(0.4f);
+        // Back does nothing while the opening animation locks the menu.
+        Press(vMenu.backSelectable);
+        Run(0.6f);
+        Assert.True(vMenu.gameObject.activeSelf);
         Push(Header(vMenu, 0), 1f);
         Push(vMenu.musicVolumeSlider, -1f, 6);
         Assert.Equal(0f, PlayerPrefs.GetFloat("music_volume"));
@@ -162,6 +166,7 @@ public class SettingsTests : GameTest
 
         Press(vMenu.backSelectable);
         Run(0.8f);
+        Assert.False(vMenu.gameObject.activeSelf);
         Assert.Equal(0.5f, PlayerPrefs.GetFloat("aim_sensibility"));
         Assert.Equal(0, PlayerPrefs.GetInt("invert_camera_x"));
         Assert.Equal(0f, PlayerPrefs.GetFloat("music_volume"));

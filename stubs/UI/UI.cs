@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine.UI: graphics keep their colour, image and text; selectables keep their
-// interactable state and navigation; a Button's onClick runs on submit or click when it is interactable.
+// interactable state and navigation; a Button's onClick runs on submit or click when it is interactable,
+// which a CanvasGroup with interactable off on it or a parent prevents, as in Unity.
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
@@ -39,6 +40,16 @@ namespace UnityEngine.UI
         public bool interactable = true;
         public Navigation navigation;
 
+        public bool IsInteractable()
+        {
+            for (Transform vNode = transform; vNode != null; vNode = vNode.parent)
+            {
+                CanvasGroup vGroup = vNode.GetComponent<CanvasGroup>();
+                if (vGroup != null && !vGroup.interactable) return false;
+            }
+            return interactable;
+        }
+
         public virtual void Select()
         {
             if (EventSystem.current != null) EventSystem.current.SetSelectedGameObject(gameObject);
@@ -53,7 +64,7 @@ namespace UnityEngine.UI
 
         private void Press()
         {
-            if (isActiveAndEnabled && interactable) onClick.Invoke();
+            if (isActiveAndEnabled && IsInteractable()) onClick.Invoke();
         }
 
         public virtual void OnSubmit(BaseEventData pEventData) => Press();
