@@ -16,6 +16,7 @@ public class EnemyMoving : Enemy
     public float speed = 3f;
 
     private PhotonView _photonView;
+    private Coroutine _moving;
 
     private void Awake()
     {
@@ -31,7 +32,7 @@ public class EnemyMoving : Enemy
             // or zero speed never starts it.
             if (pathRoot.childCount > 0 && speed > 0)
             {
-                StartCoroutine(Moving());
+                _moving = StartCoroutine(Moving());
             }
         }
     }
@@ -45,12 +46,13 @@ public class EnemyMoving : Enemy
         int vStartIndex = startPath;
         enemy.transform.position = pathRoot.GetChild(vStartIndex).position;
         enemy.transform.rotation = pathRoot.GetChild(vStartIndex).rotation;
+        int vLapStartIndex = vStartIndex;
 
         while(enemy.activeSelf)
         {
-            // Later loops also begin at startPath, so waypoints before it are never used as
-            // segment starts.
-            for (int i = vStartIndex; i < pathRoot.childCount; i++)
+            // Only the first loop begins at startPath; later ones go on from the first waypoint,
+            // where the wrap from the last one left the body.
+            for (int i = vLapStartIndex; i < pathRoot.childCount; i++)
             {
                 int vNextIndex = i + 1;
                 if (vNextIndex >= pathRoot.childCount)
@@ -94,6 +96,8 @@ public class EnemyMoving : Enemy
 
                 enemy.transform.rotation = vFinalRotation;
             }
+
+            vLapStartIndex = 0;
         }
 
         // Reached only after deactivation, and only once the current lap ends, because the inner
@@ -123,9 +127,15 @@ public class EnemyMoving : Enemy
 
         enemy.SetActive(true);
 
+        // A lap begun before the death may still be running, and would fight the new one.
+        if (_moving != null)
+        {
+            StopCoroutine(_moving);
+        }
+
         if (pathRoot.childCount > 0 && speed > 0)
         {
-            StartCoroutine(Moving());
+            _moving = StartCoroutine(Moving());
         }
     }
 

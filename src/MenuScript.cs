@@ -458,6 +458,7 @@ public class MenuScript : MonoBehaviour
     // Back button
     public void JoinToChooseMenu()
     {
+        SetInteractable(joinMenuButtons, false);
         StartCoroutine(GoingFromJoinToChooseMenu());
     }
     private IEnumerator GoingFromJoinToChooseMenu()

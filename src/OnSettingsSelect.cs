@@ -121,12 +121,12 @@ public class OnSettingsSelect : OnSelectButton
 
     public void ActivateRightArrow(bool pActivate)
     {
-        leftArrow.SetActive(pActivate);
+        rightArrow.SetActive(pActivate);
     }
 
     public void ActivateLeftArrow(bool pActivate)
     {
-        rightArrow.SetActive(pActivate);
+        leftArrow.SetActive(pActivate);
     }
 
     public void SetLinkedText(string pString)

@@ -32,8 +32,8 @@ public class SettingMenuButtonSelect : MonoBehaviour
     public TMP_Text resolutionText;
 
     /// <summary>
-    /// Built fresh on every enable from Screen.resolutions, keeping only modes at 60 Hz or more, so
-    /// indexes are only valid until the next enable.
+    /// Built fresh on every enable from Screen.resolutions, keeping one mode a size at 60 Hz or more,
+    /// so indexes are only valid until the next enable.
     /// </summary>
     private List<Resolution> _resolutions;
     private int _resolutionIndex;
@@ -106,15 +106,16 @@ public class SettingMenuButtonSelect : MonoBehaviour
         _resolutions = new List<Resolution>();
         for (int i = 0; i < Screen.resolutions.Length; i++)
         {
-            if (Screen.resolutions[i].refreshRate >= 60)
+            // One entry a size, since the text shows no rate and apply sets none.
+            if (Screen.resolutions[i].refreshRate >= 60 && !_resolutions.Exists(pMode =>
+                    pMode.width == Screen.resolutions[i].width && pMode.height == Screen.resolutions[i].height))
             {
                 _resolutions.Add(Screen.resolutions[i]);
             }
         }
         
-        // No break, so when several kept modes share the current width and height (for example one
-        // at 60 Hz and one at 144 Hz), the last one wins; if none match, the index stays at its
-        // previous value.
+        // If no kept mode matches the current width and height, the index stays at its previous
+        // value.
         for (int i = 0; i < _resolutions.Count; i++)
         {
             if (_resolutions[i].width == Screen.currentResolution.width)

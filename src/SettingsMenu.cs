@@ -132,14 +132,15 @@ public class SettingsMenu : MonoBehaviour
         _resolutions = new List<Resolution>();
         for (int i = 0; i < Screen.resolutions.Length; i++)
         {
-            if (Screen.resolutions[i].refreshRate >= 60)
+            // One entry a size, since the text shows no rate and apply sets none.
+            if (Screen.resolutions[i].refreshRate >= 60 && !_resolutions.Exists(pMode =>
+                    pMode.width == Screen.resolutions[i].width && pMode.height == Screen.resolutions[i].height))
             {
                 _resolutions.Add(Screen.resolutions[i]);
             }
         }
         
-        // With no break, the last kept mode matching the current size wins; with no match, the
-        // previous index is kept.
+        // With no match, the previous index is kept.
         for (int i = 0; i < _resolutions.Count; i++)
         {
             if (_resolutions[i].width == Screen.currentResolution.width)
@@ -326,10 +327,9 @@ public class SettingsMenu : MonoBehaviour
 
     private void UpdateResolutionDisplay()
     {
-        // The names are crossed: ActivateRightArrow sets leftArrow and ActivateLeftArrow sets
-        // rightArrow, so the left arrow shows when the index can go down.
-        resolutionSelect.ActivateRightArrow(_resolutionIndex > 0);
-        resolutionSelect.ActivateLeftArrow(_resolutionIndex < _resolutions.Count - 1);
+        // The left arrow shows when the index can go down.
+        resolutionSelect.ActivateLeftArrow(_resolutionIndex > 0);
+        resolutionSelect.ActivateRightArrow(_resolutionIndex < _resolutions.Count - 1);
         resolutionSelect.SetLinkedText(_resolutions[_resolutionIndex].width + " x " + _resolutions[_resolutionIndex].height);
     }
 
@@ -359,8 +359,8 @@ public class SettingsMenu : MonoBehaviour
 
     private void UpdateQualityDisplay()
     {
-        qualitySelect.ActivateLeftArrow(_qualityIndex < QualitySettings.names.Length - 1);
-        qualitySelect.ActivateRightArrow(_qualityIndex > 0);
+        qualitySelect.ActivateRightArrow(_qualityIndex < QualitySettings.names.Length - 1);
+        qualitySelect.ActivateLeftArrow(_qualityIndex > 0);
         qualitySelect.SetLinkedText(QualitySettings.names[_qualityIndex]);
     }
 

@@ -277,6 +277,8 @@ public class SonicController : MonoBehaviour, IPunObservable
     private void SetLastBestTime()
     {
         string vScene = SceneManager.GetActiveScene().name;
+        // The player outlives scenes, so a level with no saved time must not keep the last one's.
+        bestTime = -1f;
         if (vScene == "GreenHill" && PlayerPrefs.HasKey("green_hill_best_time"))
         {
             bestTime = PlayerPrefs.GetFloat("green_hill_best_time");

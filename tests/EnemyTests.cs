@@ -50,6 +50,12 @@ public class EnemyTests : GameTest
         Assert.InRange(vMoving.enemy.transform.position.x, 2.5f, 3f);
         // With no path the mover stays where it was, with no error.
         Assert.Equal(new Vector3(0f, 0f, 40f), vStill.enemy.transform.position);
+
+        // One starting at its second waypoint wraps from the last to the first and goes on from there.
+        EnemyMoving vLoop = MakeMoving(new Vector3(0f, 0f, 60f), new Vector3(3f, 0f, 60f), new Vector3(3f, 0f, 63f));
+        vLoop.startPath = 1;
+        vLoop.speed = 6f;
+        Assert.InRange(LongestStep(vLoop.enemy, 3f), 0f, 0.5f);
     }
 
     [Fact]
@@ -106,6 +112,8 @@ public class EnemyTests : GameTest
         Run(0.8f);
         Assert.Equal(0, Count("RespawnFX(Clone)"));
         Assert.All(vEnemies, pEnemy => Assert.True(Body(pEnemy).activeSelf));
+        // The mover starts its path again, with no lap from before its death pulling it away.
+        Assert.InRange(LongestStep(Body(vEnemies[1]), 3f), 0f, 0.5f);
     }
 
     [Fact]
@@ -227,6 +235,20 @@ public class EnemyTests : GameTest
             Engine.Step();
             pWatch();
         }
+    }
+
+    /// <summary>The longest move pBody makes in one frame over pSeconds, from the next frame on.</summary>
+    private static float LongestStep(GameObject pBody, float pSeconds)
+    {
+        Engine.Step();
+        Vector3 vLast = pBody.transform.position;
+        float vLongest = 0f;
+        Run(pSeconds, () =>
+        {
+            vLongest = Mathf.Max(vLongest, Vector3.Distance(vLast, pBody.transform.position));
+            vLast = pBody.transform.position;
+        });
+        return vLongest;
     }
 
     private static int Count(string pName) => Array.FindAll(UnityEngine.Object.FindObjectsOfType<Transform>(), pItem => pItem.name == pName).Length;

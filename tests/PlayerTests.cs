@@ -303,6 +303,17 @@ public class PlayerTests : GameTest
         Assert.InRange(PlayerPrefs.GetFloat("green_hill_best_time"), 0.95f, 1.05f);
         Assert.Equal("00:00.99", Hud.bestTimeText.text);
         Played("progression/Level_ending");
+
+        // The next race has no time of its own yet, so its first finish is saved however slow.
+        RunUntil(() => vPlayer.hasStarted, 5f);
+        SonicManager.instance.LoadRace("MarbleZone");
+        RunUntil(() => Scene == "MarbleZone" && SonicManager.instance != null);
+        Zone("Finish", vLine);
+        RunUntil(() => Hud.countdownText.text == "GO!", 5f);
+        Run(2f);
+        vPlayer.transform.position = vLine;
+        Run(0.05f);
+        Assert.InRange(PlayerPrefs.GetFloat("marble_zone_best_time"), 1.95f, 2.05f);
     }
 
     [Fact]
