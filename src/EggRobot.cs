@@ -97,10 +97,9 @@ public class EggRobot : Enemy
             // the timer still resets so the robot waits a full interval before trying again.
             if (Mathf.Abs(Vector3.Angle(vTargetDir, vFlatTargetDir)) <= 45f)
             {
-                Vector3 vRandomPosition = vTargetSonic.transform.position;
                 // The target position goes to every client so each runs the same turn and spawns
                 // its own local rocket.
-                _photonView.RPC("CmdShoot", RpcTarget.All, vRandomPosition);
+                _photonView.RPC("CmdShoot", RpcTarget.All, vTargetSonic.transform.position);
             }
                 
             _ellapsed = 0;
@@ -112,11 +111,11 @@ public class EggRobot : Enemy
     }
     
     [PunRPC]
-    public void CmdShoot(Vector3 vRandomPosition)
+    public void CmdShoot(Vector3 pTargetPosition)
     {
         // Drops a shot request that arrives while one is already playing on this client.
         if(!_isShooting)
-            StartCoroutine(Shooting(vRandomPosition));
+            StartCoroutine(Shooting(pTargetPosition));
     }
     
     private IEnumerator Shooting(Vector3 vTargetPos)

@@ -93,8 +93,7 @@ public class FlyEggRobot : Enemy
             // timer resets either way.
             if (Mathf.Abs(Vector3.Angle(vTargetDir, vFlatTargetDir)) <= 45f)
             {
-                Vector3 vRandomPosition = vTargetSonic.transform.position;
-                _photonView.RPC("CmdShoot", RpcTarget.All, vRandomPosition);
+                _photonView.RPC("CmdShoot", RpcTarget.All, vTargetSonic.transform.position);
             }
                 
             _ellapsed = 0;
@@ -106,10 +105,10 @@ public class FlyEggRobot : Enemy
     }
 
     [PunRPC]
-    public void CmdShoot(Vector3 vRandomPosition)
+    public void CmdShoot(Vector3 pTargetPosition)
     {
         if(!_isShooting)
-            StartCoroutine(Shooting(vRandomPosition));
+            StartCoroutine(Shooting(pTargetPosition));
     }
     
     private IEnumerator Shooting(Vector3 vTargetPos)

@@ -229,8 +229,7 @@ public class SonicController : MonoBehaviour, IPunObservable
     [PunRPC]
     private void CmdFadeOut(float pDuration)
     {
-        GameObject vSonicObject = LocalPlayerInstance;
-        vSonicObject.GetComponent<SonicController>()._uiManager.FadeOut(pDuration);
+        LocalPlayerInstance.GetComponent<SonicController>()._uiManager.FadeOut(pDuration);
     }
     
     public void StartAllCountdown()
@@ -240,16 +239,14 @@ public class SonicController : MonoBehaviour, IPunObservable
     [PunRPC]
     private void CmdStartAllCountdown()
     {
-        GameObject vSonicObject = LocalPlayerInstance;
-        vSonicObject.GetComponent<SonicController>().StartCountdown();
+        LocalPlayerInstance.GetComponent<SonicController>().StartCountdown();
     }
     public void StartCountdown()
     {
         StartCoroutine(StartingCountdown());
-        MovingObject[] vMovingObjects = FindObjectsOfType<MovingObject>();
-        foreach (MovingObject t in vMovingObjects) 
+        foreach (MovingObject vMovingObject in FindObjectsOfType<MovingObject>())
         {
-            t.StartMoving();
+            vMovingObject.StartMoving();
         }
     }
 
