@@ -929,7 +929,7 @@ public class SonicController : MonoBehaviour, IPunObservable
         // Ralentissement contre un objet qui n'est pas du terrain
         if (Physics.Raycast(transform.position, transform.forward, 0.7f, nonTerrainLayer) && _grounded && _rigidbody.velocity.magnitude < 20f)
         {
-            _speed = _speed = Mathf.Lerp(_speed, 0f, Time.fixedDeltaTime * 10f);
+            _speed = Mathf.Lerp(_speed, 0f, Time.fixedDeltaTime * 10f);
         }
 
         // Add the speed to the velocity
@@ -1581,7 +1581,7 @@ public class SonicController : MonoBehaviour, IPunObservable
         for(int i = 0; i < _ringCount; i++)
         {
             float vAngle = Random.Range(90f, 270f);
-            Vector3 vPosition = transform.position + Quaternion.AngleAxis(vAngle, Vector3.up) * transform.forward * 1f + transform.up * 2f; ;
+            Vector3 vPosition = transform.position + Quaternion.AngleAxis(vAngle, Vector3.up) * transform.forward * 1f + transform.up * 2f;
 
             _photonView.RPC("CmdSpawnRings", RpcTarget.MasterClient, vPosition, vAngle);
         }
