@@ -42,9 +42,9 @@ public class RotatingAxe : MovingObject
         {
             // Maps the sine to 0 to 1 for the lerp; one full swing takes 2 pi / speed seconds,
             // about 2.1 at speed 3.
-            float vTav = (Mathf.Sin((Time.time - _startTime) * speed) + 1f) / 2f;
+            float vSwing = (Mathf.Sin((Time.time - _startTime) * speed) + 1f) / 2f;
             
-            transform.rotation = Quaternion.Lerp(_minRotZ, _maxRotZ, vTav);
+            transform.rotation = Quaternion.Lerp(_minRotZ, _maxRotZ, vSwing);
         }
     }
 }
